@@ -1,0 +1,9 @@
+namespace Garsaza.Core.Primitives;
+
+public enum AppSetting
+{
+    CurrentSession,
+    CurrentDeviceToken,
+    PreviousService,
+    PreviousLogin,
+}

@@ -1,0 +1,7 @@
+namespace Garsaza.Core.Primitives.DeviceInfo;
+
+public enum DevicePlatform
+{
+    iOS,
+    Android,
+}

@@ -1,0 +1,6 @@
+namespace Garsaza.Core.ViewModels.Interfaces;
+
+public interface IViewModelServicesProvider
+{
+    IViewModelServices Services { get; }
+}

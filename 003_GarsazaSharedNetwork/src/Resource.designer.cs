@@ -1,0 +1,8 @@
+using _Microsoft.Android.Resource.Designer;
+
+namespace Garsaza.Droid
+{
+    public class Resource : ResourceConstant
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Garsaza.Droid.Utilities.Permissions;
+
+[Flags]
+public enum PermissionType
+{
+    Camera = 1,
+    Microphone = 2,
+    Notifications = 4
+}

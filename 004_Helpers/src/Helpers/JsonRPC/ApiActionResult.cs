@@ -1,0 +1,10 @@
+namespace Garsaza.Net
+{
+    public enum ApiActionResult
+    {
+        Successful,
+        LocalError,
+        ServerError,
+        Cancelled
+    }
+}
