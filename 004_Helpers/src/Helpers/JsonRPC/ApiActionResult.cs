@@ -2,9 +2,11 @@ namespace Garsaza.Net
 {
     public enum ApiActionResult
     {
-        Successful,
-        LocalError,
-        ServerError,
-        Cancelled
+        Success,
+        HttpError,
+        NetworkError,
+        NetworkRequestFailed,
+        RequestCancelled,
+        UnknownFailure
     }
 }

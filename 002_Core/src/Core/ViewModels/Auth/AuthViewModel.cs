@@ -1,5 +1,6 @@
 using Garsaza.Core.Extensions;
 using Garsaza.Core.Primitives;
+using Garsaza.Core.Services.Interfaces;
 using Garsaza.Core.Utilities;
 using Garsaza.Core.Utilities.Interfaces;
 using Garsaza.Core.Utilities.Primitives;

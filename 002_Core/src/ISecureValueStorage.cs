@@ -1,0 +1,5 @@
+namespace Garsaza.Core.Utilities.Interfaces;
+
+public interface ISecureValueStorage : IKeyValueStore<string, string>
+{
+}
