@@ -2,7 +2,6 @@ using Android.Content;
 using MvvmCross;
 using MvvmCross.Core;
 using MvvmCross.IoC;
-using MvvmCross.Logging;
 using MvvmCross.Platforms.Android.Core;
 using Garsaza.Core;
 using Garsaza.DTO;
@@ -12,7 +11,6 @@ using Garsaza.Core.Utilities.Interfaces;
 using Android.Runtime;
 using Garsaza.Core.Utilities.Primitives;
 using Garsaza.Core.Utilities;
-using Android.Locations;
 using Microsoft.Extensions.Logging;
 
 namespace Garsaza.Droid

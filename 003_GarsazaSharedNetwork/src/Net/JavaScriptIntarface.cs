@@ -18,7 +18,7 @@ public class JavaScriptInterface : Java.Lang.Object
 
     [Android.Webkit.JavascriptInterface]
     [Java.Interop.Export("getBase64FromBlobData")]
-    public void GetBase64FromBlobData(string base64Data, string fileName)
+    public void GetBase64FromBlobData(string base64Data)
     {
         ConvertBase64StringAndStoreIt(base64Data, "fileName.pdf");
     }

@@ -355,3 +355,11 @@ namespace MvvmCross.Plugin.Messenger
     {
     }
 }
+
+namespace MvvmCross.Base
+{
+    public static class MvxDelegateExtensions
+    {
+        public static void Raise(this EventHandler? eventHandler, object sender) => eventHandler?.Invoke(sender, EventArgs.Empty);
+    }
+}

@@ -12,6 +12,7 @@ using Garsaza.Core.Utilities.Interfaces;
 using Garsaza.Core.Utilities.Primitives;
 using Garsaza.Core.ViewModels.Main;
 using Garsaza.Droid.Net;
+using Garsaza.Droid.Utilities.Permissions;
 using MvvmCross.Base;
 using Newtonsoft.Json;
 using System;
@@ -62,6 +63,28 @@ namespace Garsaza.Droid.Views.Main
             Set.Bind(this).For(v => v.CurrentUrl).To(vm => vm.CurrentUrl).OneWayToSource();
             Set.Bind(this).For(v => v.CurrentCookies).To(vm => vm.CurrentCookies).OneWayToSource();
             Set.Bind(this).For(v => v.ProcessHttpStatusCodeCommand).To(vm => vm.ProcessHttpStatusCodeCommand).OneWay();
+        }
+
+        protected override void CreateView()
+        {
+            base.CreateView();
+            _webView = FindViewById<WebView>(Resource.Id.web_view);
+            _webView.Settings.JavaScriptEnabled = true;
+            _webView.Settings.DomStorageEnabled = true;
+
+            _webViewClient = new CustomWebViewClient();
+            _webViewClient.UrlChanged += OnUrlChanged;
+            _webViewClient.StatusCodeChanged += OnHttpStatusCodeReceived;
+            _webViewClient.NavigationFinished += OnPageLoaded;
+            _webView.SetWebViewClient(_webViewClient);
+
+            _webChromeClient = new CustomWebChromeClient(StartActivityForResult);
+            _webView.SetWebChromeClient(_webChromeClient);
+            _webView.SetDownloadListener(this);
+            _webView.AddJavascriptInterface(new JavaScriptInterface(this), "Android");
+
+            PermissionsManager.RequestPermission(this, PermissionType.Camera | PermissionType.Microphone | PermissionType.Notifications);
+            Firebase.Messaging.FirebaseMessaging.Instance.GetToken().AddOnCompleteListener(new PushTokenListener());
         }
 
         protected override void OverridenBackAction()
@@ -142,6 +165,12 @@ namespace Garsaza.Droid.Views.Main
             string mimetype,
             long contentLength)
         {
+            if (url.StartsWith("blob:"))
+            {
+                _webView.LoadUrl(JavaScriptInterface.GetBase64StringFromBlobUrl(url));
+                return;
+            }
+
             var uri = Android.Net.Uri.Parse(url);
             var fileName =
                 contentDisposition

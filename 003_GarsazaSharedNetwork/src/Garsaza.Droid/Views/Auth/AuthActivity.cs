@@ -5,7 +5,7 @@ using Android.Widget;
 using Garsaza.Core.Models.AlertDialog;
 using Garsaza.Core.Utilities.Interfaces;
 using Garsaza.Core.ViewModels.Auth;
-using Garsaza.Droid.Core.Views;
+using Garsaza.Droid.Views;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding;
 
