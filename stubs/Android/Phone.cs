@@ -418,7 +418,9 @@ namespace AndroidPhone
                 case "link":
                     var web = Web();
                     var link = new Uri(new Uri(web.Url ?? argument), argument).ToString();
-                    if (!web.Client.ShouldOverrideUrlLoading(web, new WebView.PageRequest(link)))
+                    if (link.StartsWith("blob:")) // a download link of the page's own data goes straight to the download listener
+                        web.DownloadListener?.OnDownloadStart(link, UserAgent, "", "", -1);
+                    else if (!web.Client.ShouldOverrideUrlLoading(web, new WebView.PageRequest(link)))
                         web.LoadUrl(link);
                     break;
                 case "upload":

@@ -101,9 +101,14 @@ public static class Server
             return Results.File(path, "application/octet-stream");
         });
 
+        // The web client's page; like Odoo's, it keeps the user's time zone in a cookie of its own.
         app.MapGet("/web/{**rest}", (HttpContext ctx) =>
-            Check(ctx, sessions, out var s) ?? Results.Content(
-                $"<!DOCTYPE html><title>Garsaza</title><p>{s!.Name} @ {s.Database}</p><a href=\"/web/session/logout\">Log out</a>", "text/html"));
+        {
+            if (Check(ctx, sessions, out var s) is { } denied) return denied;
+            ctx.Response.Headers.SetCookie = "tz=UTC; Path=/";
+            return Results.Content(
+                $"<!DOCTYPE html><title>Garsaza</title><p>{s!.Name} @ {s.Database}</p><a href=\"/web/session/logout\">Log out</a>", "text/html");
+        });
 
         app.MapPost("/garsaza/mobile/register_device", (HttpContext ctx, DeviceRequest r) =>
         {
