@@ -12,7 +12,9 @@ public sealed class PhoneRun : IDisposable
     public PhoneRun(string dataDir, params string[] extras)
     {
         var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
-        foreach (var argument in new[] { Path.Combine(AppContext.BaseDirectory, "example.dll"), "--data", dataDir }.Concat(extras))
+        // The test output lacks example's own Logging.Abstractions (ASP.NET's framework copy wins), so run it on the tests' frameworks.
+        var config = Path.ChangeExtension(typeof(PhoneRun).Assembly.Location, ".runtimeconfig.json");
+        foreach (var argument in new[] { "exec", "--runtimeconfig", config, Path.Combine(AppContext.BaseDirectory, "example.dll"), "--data", dataDir }.Concat(extras))
             start.ArgumentList.Add(argument);
         _process = Process.Start(start)!;
         Screen = ReadScreen();

@@ -93,6 +93,7 @@ namespace Android.Webkit
     {
         private readonly List<string> _history = new();
         private int _index = -1;
+        private int _loads;
 
         public WebSettings Settings { get; } = new();
 
@@ -139,8 +140,13 @@ namespace Android.Webkit
                 return;
             }
 
+            // A newer load replaces one still in flight.
+            var load = ++_loads;
             Phone.LoadPage(this, url, (finalUrl, status) =>
             {
+                if (load != _loads)
+                    return;
+
                 if (addToHistory)
                 {
                     _history.RemoveRange(_index + 1, _history.Count - _index - 1);
