@@ -49,10 +49,6 @@ namespace Android.App
 
     public class Application : Context
     {
-        public Application()
-        {
-        }
-
         public Application(IntPtr javaReference, JniHandleOwnership transfer)
         {
         }
@@ -189,8 +185,7 @@ namespace Android.App
 
     public enum NotificationImportance
     {
-        Default = 3,
-        High = 4
+        Default = 3
     }
 
     public class NotificationChannel : Java.Lang.Object
@@ -234,7 +229,6 @@ namespace Android.App
 
     public enum DownloadVisibility
     {
-        Visible = 0,
         VisibleNotifyCompleted = 1
     }
 

@@ -1,20 +1,11 @@
 // Stand-in for the Android platform (.NET for Android can't be had here): the Java, runtime, Firebase and
 // Play services types that the app calls, holding what they are given; the phone runner does the host's part.
-using Android.Runtime;
 using AndroidPhone;
 
 namespace Java.Lang
 {
     public class Object : IDisposable
     {
-        public Object()
-        {
-        }
-
-        public Object(IntPtr javaReference, JniHandleOwnership transfer)
-        {
-        }
-
         // The .NET value a converted Java object carries (an array, a string).
         internal object? Value { get; init; }
 
@@ -70,9 +61,7 @@ namespace Android.Runtime
 {
     public enum JniHandleOwnership
     {
-        DoNotTransfer,
-        TransferLocalRef,
-        TransferGlobalRef
+        DoNotTransfer
     }
 
     [AttributeUsage(AttributeTargets.All)]

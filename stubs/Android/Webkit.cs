@@ -55,8 +55,6 @@ namespace Android.Webkit
     public class WebBackForwardList : Java.Lang.Object
     {
         public int CurrentIndex { get; init; }
-
-        public int Size { get; init; }
     }
 
     public class WebViewClient : Java.Lang.Object
@@ -128,7 +126,7 @@ namespace Android.Webkit
                 Load(_history[--_index], false);
         }
 
-        public WebBackForwardList CopyBackForwardList() => new() { CurrentIndex = _index, Size = _history.Count };
+        public WebBackForwardList CopyBackForwardList() => new() { CurrentIndex = _index };
 
         public void EvaluateJavascript(string script, IValueCallback? resultCallback) => Phone.Print("js: " + script);
 

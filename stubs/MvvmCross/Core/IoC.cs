@@ -18,7 +18,6 @@ namespace MvvmCross.IoC
     {
         T Resolve<T>() where T : class;
         object Resolve(Type type);
-        bool CanResolve<T>() where T : class;
         object IoCConstruct(Type type);
         void RegisterSingleton(Type type, Func<object> constructor);
         void RegisterSingleton<TInterface>(TInterface instance) where TInterface : class;
@@ -44,8 +43,6 @@ namespace MvvmCross.IoC
                 ? throw new InvalidOperationException($"No implementation of {type.FullName} is registered")
                 : IoCConstruct(type);
         }
-
-        public bool CanResolve<T>() where T : class => _singletons.ContainsKey(typeof(T));
 
         // Builds the type through its widest public constructor, resolving each parameter.
         public object IoCConstruct(Type type)
