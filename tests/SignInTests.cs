@@ -33,6 +33,7 @@ public class SignInTests(Srv srv) : AppTest(srv)
         s = p.Do("choose garsaza");
         Assert.Contains("permissions requested: CAMERA, RECORD_AUDIO, POST_NOTIFICATIONS, WRITE_EXTERNAL_STORAGE\n== screen: MainActivity", s);
         Assert.Contains(At("/web") + Idle, s);
+        Assert.Contains("web permissions granted: android.webkit.resource.VIDEO_CAPTURE, android.webkit.resource.AUDIO_CAPTURE\n", p.Do("ask android.webkit.resource.VIDEO_CAPTURE android.webkit.resource.AUDIO_CAPTURE"));
         Assert.Matches("session_id=\\w+; tz=UTC", Pref("CurrentSession"));
         Quit(p);
         s = Start().Screen;

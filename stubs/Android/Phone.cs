@@ -427,6 +427,9 @@ namespace AndroidPhone
                     var page = Web();
                     page.ChromeClient.OnShowFileChooser(page, new PageFileInput(), new WebChromeClient.FileChooserParams());
                     break;
+                case "ask":
+                    Web().ChromeClient.OnPermissionRequest(new PermissionRequest(argument.Split(' ', StringSplitOptions.RemoveEmptyEntries)));
+                    break;
                 case "pick":
                     if (_pendingResult is not { } pending)
                         throw new InvalidOperationException("no activity waits for a result");
