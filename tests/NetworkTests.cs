@@ -4,6 +4,7 @@ using Garsaza.Core.Primitives.IO;
 using Garsaza.Core.Services.Interfaces;
 using Garsaza.DTO.Auth;
 using Garsaza.Net;
+using Garsaza.Net.JsonRPC;
 using Garsaza.SharedNetwork.Utilities;
 using GarsazaServer;
 using MvvmCross;
@@ -58,6 +59,7 @@ public class NetworkTests(Srv srv) : IClassFixture<Srv>
         var url = status == 0 ? Env.ClosedUrl() : Server.Address(fake);
         var r = await JRPCHelper.RequestObject<AuthRequestDTO, AuthResponseDTO>(url, new AuthRequestDTO("garsaza"), new CancellationToken(cancelled));
         Assert.Equal(expected, r.Status);
+        Assert.Same(r.Content, ((BaseJRPCResponse)r).Content);
     }
 
     [Fact]

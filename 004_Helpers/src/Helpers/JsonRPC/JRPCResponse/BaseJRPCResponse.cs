@@ -18,6 +18,6 @@ namespace Garsaza.Net.JsonRPC
             get => Content;
             set => Content = (TContent?)value;
         }
-        public new TContent? Content { get; set; }
+        public new TContent? Content { get => (TContent?)base.Content; set => base.Content = value; }
     }
 }
