@@ -6,18 +6,16 @@ namespace Garsaza.Tests;
 public class WebScreenTests(Srv srv) : AppTest(srv)
 {
     [Fact]
-    public void Links_InsideLoadTwice_OtherHostLeaves_BackWalksHistoryThenCloses()
+    public void Links_InsideLoadOnce_OtherHostLeaves_BackWalksHistoryThenCloses()
     {
         var p = SignedIn();
         Assert.Contains(At("/web/page2"), p.Do("link /web/page2"));
-        Assert.Equal(2, Regex.Matches(Log, "GET /web/page2 -> 200").Count);
+        Assert.Single(Regex.Matches(Log, "GET /web/page2 -> 200"));
         var s = p.Do("link https://example.com/x");
         Assert.Contains("leaves the app: VIEW https://example.com/x\n", s);
         Assert.Contains(At("/web/page2"), s);
         p.Do("link /web/page3");
-        // history: /web, page2, page2, page3, page3; back at index 1 closes the app
-        Assert.Contains(At("/web/page3"), p.Do("back"));
-        Assert.Contains(At("/web/page2"), p.Do("back"));
+        // history: /web, page2, page3; back at index 1 closes the app
         Assert.Contains(At("/web/page2"), p.Do("back"));
         Assert.EndsWith("app closed\n", p.Do("back"));
     }
@@ -30,7 +28,7 @@ public class WebScreenTests(Srv srv) : AppTest(srv)
         Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "files", "report.txt")), File.ReadAllBytes(Path.Combine(Dir, "Download", "report.txt")));
         Assert.Contains($"js: javascript: var xhr = new XMLHttpRequest();xhr.open('GET', 'blob:{Url}/abc'", p.Do($"link blob:{Url}/abc"));
         Assert.Contains("Android.getBase64FromBlobData(base64data)", p.Screen);
-        Assert.Contains("leaves the app: CHOOSER Сохранить файл SEND file/* content://", p.Do("js Android.getBase64FromBlobData data:application/pdf;base64,SGVsbG8="));
+        Assert.Contains("leaves the app: CHOOSER Сохранить файл SEND application/pdf content://", p.Do("js Android.getBase64FromBlobData data:application/pdf;base64,SGVsbG8="));
         Assert.Equal("Hello", File.ReadAllText(Path.Combine(Dir, "cache", "fileName.pdf")));
     }
 
@@ -60,7 +58,11 @@ public class WebScreenTests(Srv srv) : AppTest(srv)
         p.Do("token t2");
         await Env.Until(() => Tokens() == "[t2, Android]");
         Assert.Contains("notification: Hi: Order 5\n", p.Do("push title=Hi body=Order 5 url=/web/orders/5"));
+        p.Do("push title=Hi body=Order 6 url=/web/orders/6");
+        Assert.Contains(At("/web/orders/6"), p.Do("notification"));
         Assert.Contains(At("/web/orders/5"), p.Do("notification"));
+        p.Do("link /web/page2");
+        Assert.Contains(At("/web/page2"), p.Do("home"));
         Quit(p);
         Assert.Contains(At("/web/orders/7"), Start("title=Hi", "body=B", "url=/web/orders/7").Screen);
     }

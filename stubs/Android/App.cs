@@ -218,13 +218,29 @@ namespace Android.App
 
     public class PendingIntent : Java.Lang.Object
     {
-        private PendingIntent(Intent intent) => Intent = intent;
+        private static readonly Dictionary<(int, Type?, string?, string?), PendingIntent> Live = new();
+        private readonly (int, Type?, string?, string?) _key;
+        private readonly bool _oneShot;
+
+        private PendingIntent(Intent intent, (int, Type?, string?, string?) key, bool oneShot) => (Intent, _key, _oneShot) = (intent, key, oneShot);
 
         public Intent Intent { get; }
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new(intent);
+        // As on Android: a live one for the same request code and intent (extras aside) is handed back as it was made.
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            var key = (requestCode, intent.Component, intent.Action, intent.DataString);
+            lock (Live)
+                return Live.TryGetValue(key, out var live) ? live : Live[key] = new(intent, key, flags.HasFlag(PendingIntentFlags.OneShot));
+        }
 
-        public void Send() => Application.Context.StartActivity(Intent);
+        public void Send()
+        {
+            if (_oneShot)
+                lock (Live)
+                    Live.Remove(_key);
+            Application.Context.StartActivity(Intent);
+        }
     }
 
     public enum DownloadVisibility
@@ -307,7 +323,7 @@ namespace AndroidX.Core.App
     {
         public static NotificationManagerCompat From(Context context) => new();
 
-        public void Notify(int id, Android.App.Notification notification) => Phone.Notify(notification);
+        public void Notify(int id, Android.App.Notification notification) => Phone.Notify(id, notification);
     }
 
     public static class NotificationCompat

@@ -154,6 +154,8 @@ namespace Android.Content
 
         public Intent PutExtra(string name, Java.Lang.Object? value) => Put(name, value);
 
+        public void RemoveExtra(string name) => Extras?.Values.Remove(name);
+
         private Intent Put(string name, object? value)
         {
             (Extras ??= new Android.OS.Bundle()).Values[name] = value;

@@ -37,7 +37,7 @@ namespace AndroidPhone
         private static Dictionary<string, int> _ids = new();
         private static Dictionary<int, string> _layouts = new();
         private static AlertDialog? _dialog;
-        private static Notification? _notification;
+        private static readonly List<(int Id, Notification Notification)> Notifications = new();
         private static (Activity Activity, int RequestCode)? _pendingResult;
         private static Firebase.Messaging.FirebaseMessagingService? _messaging;
 
@@ -298,9 +298,11 @@ namespace AndroidPhone
             Print($"dialog: {dialog.Title} {dialog.Message}".TrimEnd());
         }
 
-        public static void Notify(Notification notification)
+        // A notification with the id of one still shown replaces it.
+        public static void Notify(int id, Notification notification)
         {
-            _notification = notification;
+            Notifications.RemoveAll(n => n.Id == id);
+            Notifications.Add((id, notification));
             Print($"notification: {notification.Title}: {notification.Text}");
         }
 
@@ -452,14 +454,18 @@ namespace AndroidPhone
                     Messaging().OnMessageReceived(new Firebase.Messaging.RemoteMessage(data.KeySet().ToDictionary(k => k, k => data.GetString(k)!)));
                     break;
                 case "notification":
-                    var tapped = _notification ?? throw new InvalidOperationException("no notification");
-                    _notification = null;
+                    var tapped = Notifications.Count > 0 ? Notifications[^1].Notification : throw new InvalidOperationException("no notification");
+                    Notifications.RemoveAt(Notifications.Count - 1);
                     tapped.ContentIntent?.Send();
                     break;
                 case "broadcast":
                     var broadcast = WithExtras(new Intent(words[1]), words.Length > 2 ? words[2].Split(' ') : Array.Empty<string>());
                     foreach (var (receiver, _) in Receivers.Where(r => r.Filter.Actions.Contains(words[1])).ToList())
                         receiver.OnReceive(Application.Context, broadcast);
+                    break;
+                case "home": // the home key, then back to the app from the recent apps
+                    foreach (var step in new[] { "pause", "stop", "start", "resume" })
+                        Top?.Perform(step);
                     break;
                 case "screen":
                     break;

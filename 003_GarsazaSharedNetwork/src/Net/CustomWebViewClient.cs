@@ -40,7 +40,7 @@ public class CustomWebViewClient : WebViewClient
             Task.Delay(200).ContinueWith(t =>
                 _mainThreadDispatcher.Value.ExecuteOnMainThreadAsync(() => view.LoadUrl(requestUrl))
             );
-            return false;
+            return true;
         }
         else
         {

@@ -1,6 +1,8 @@
 using System;
 using Android.Content;
+using Android.OS;
 using Android.Webkit;
+using Android.Widget;
 using AndroidX.Core.Content;
 using Java.Lang;
 
@@ -66,13 +68,15 @@ public class JavaScriptInterface : Java.Lang.Object
                 _context.ApplicationContext!.PackageName! + ".provider",
                 new Java.IO.File(storageFilepath));
 
-            intent.SetType("file/*");
+            intent.SetType("application/pdf");
             intent.PutExtra(Intent.ExtraStream, photoURI);
             _context.StartActivity(Intent.CreateChooser(intent, "Сохранить файл"));
         }
         catch (global::System.Exception ex)
         {
             System.Console.WriteLine(ex);
+            new Handler(Looper.MainLooper).Post(() =>
+                Toast.MakeText(_context, "Ошибка сохранения файла", ToastLength.Long)?.Show());
         }
     }
 }

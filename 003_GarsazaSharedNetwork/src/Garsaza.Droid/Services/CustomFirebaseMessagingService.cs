@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Android.App;
 using Android.Content;
 using Firebase.Messaging;
@@ -13,10 +14,12 @@ using AndroidX.Core.App;
 
 namespace Garsaza.Droid.Services;
 
-[Service(Exported = true)]
+[Service(Exported = false)]
 [IntentFilter(["com.google.firebase.MESSAGING_EVENT"])]
 public class CustomFirebaseMessagingService : FirebaseMessagingService
 {
+    private static int _lastNotificationId = Environment.TickCount;
+
     private readonly Lazy<IPushService?> _pushService = new LazyResolve<IPushService?>();
     private readonly Lazy<IAlertDialogProcessor?> _alertDialogProcessor = new LazyResolve<IAlertDialogProcessor?>();
     private readonly Lazy<IMvxMainThreadAsyncDispatcher?> _mainThreadDispatcher = new LazyResolve<IMvxMainThreadAsyncDispatcher>();
@@ -46,9 +49,10 @@ public class CustomFirebaseMessagingService : FirebaseMessagingService
         var pushData = new PushData { Title = title, Body = body, Url = url };
         intent.PutExtra(PushData.Key, JsonConvert.SerializeObject(pushData));
 
+        var notificationId = Interlocked.Increment(ref _lastNotificationId);
         PendingIntent pendingIntent = PendingIntent.GetActivity(
             context,
-            0,
+            notificationId,
             intent,
             PendingIntentFlags.OneShot | PendingIntentFlags.Immutable
         );
@@ -63,6 +67,6 @@ public class CustomFirebaseMessagingService : FirebaseMessagingService
             .SetContentIntent(pendingIntent)
             .Build();
 
-        notificationBuilder.Notify(0, notification);
+        notificationBuilder.Notify(notificationId, notification);
     }
 }

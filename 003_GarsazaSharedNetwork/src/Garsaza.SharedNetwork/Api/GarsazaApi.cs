@@ -14,7 +14,7 @@ public class GarsazaApi : IGarsazaApi
         DeviceRequestDTO deviceRequestDto,
         CancellationToken? cancellationToken = null)
     {
-        var response = await Utilities.HttpClientHelper.PostAsync(
+        using var response = await Utilities.HttpClientHelper.PostAsync(
             serviceUrl + $"/garsaza/mobile/register_device",
             deviceRequestDto,
             cancellationToken);

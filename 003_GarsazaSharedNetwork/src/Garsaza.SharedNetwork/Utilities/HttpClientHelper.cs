@@ -57,20 +57,25 @@ internal static class HttpClientHelper
 	{
 		HttpResponseMessage output;
 
-		if (cancellationToken.HasValue) 
+		try
 		{
-			output = await httpClient.SendAsync(
-					requestMessage,
-					cancellationToken.Value)
-				.ConfigureAwait(false);
-		} 
-		else 
-		{
-			output = await httpClient.SendAsync(requestMessage)
-				.ConfigureAwait(false);
+			if (cancellationToken.HasValue) 
+			{
+				output = await httpClient.SendAsync(
+						requestMessage,
+						cancellationToken.Value)
+					.ConfigureAwait(false);
+			} 
+			else 
+			{
+				output = await httpClient.SendAsync(requestMessage)
+					.ConfigureAwait(false);
+			}
 		}
-
-		requestMessage.Dispose();
+		finally
+		{
+			requestMessage.Dispose();
+		}
 
 		return output;
 	}

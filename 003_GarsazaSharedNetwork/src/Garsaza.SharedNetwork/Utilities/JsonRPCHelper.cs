@@ -35,13 +35,11 @@ public static class JRPCHelper
 
         try
         {
-            var response = await ExecuteRequest(url, requestBody, cancellationToken).ConfigureAwait(false);
+            using var response = await ExecuteRequest(url, requestBody, cancellationToken).ConfigureAwait(false);
             var json = await ReadContentAsJson(response.Content, cancellationToken).ConfigureAwait(false);
 
             output.Content = Deserialize<JRPCContent<TResponseBody>>(json);
             EnrichResponse(output, response);
-
-            response.Dispose();
         }
         catch (Exception exception)
         {
@@ -61,13 +59,11 @@ public static class JRPCHelper
 
         try
         {
-            var response = await ExecuteRequest(url, requestBody, cancellationToken).ConfigureAwait(false);
+            using var response = await ExecuteRequest(url, requestBody, cancellationToken).ConfigureAwait(false);
             var json = await ReadContentAsJson(response.Content, cancellationToken).ConfigureAwait(false);
 
             output.Content = Deserialize<JRPCArrayContent<TResponseBody>>(json);
             EnrichResponse(output, response);
-
-            response.Dispose();
         }
         catch (Exception exception)
         {
@@ -83,13 +79,11 @@ public static class JRPCHelper
 
         try
         {
-            var response = await ExecuteRequest(url, cancellationToken).ConfigureAwait(false);
+            using var response = await ExecuteRequest(url, cancellationToken).ConfigureAwait(false);
             var json = await ReadContentAsJson(response.Content, cancellationToken).ConfigureAwait(false);
 
             output.Content = Deserialize<JRPCArrayContent<TResponseBody>>(json);
             EnrichResponse(output, response);
-
-            response.Dispose();
         }
         catch (Exception exception)
         {
@@ -161,7 +155,7 @@ public static class JRPCHelper
 
     static void EnrichResponse(BaseJRPCResponse response, Exception exception)
     {
-        response.Status = exception is TaskCanceledException ? ApiActionResult.RequestCancelled
+        response.Status = exception is TaskCanceledException { InnerException: not TimeoutException } ? ApiActionResult.RequestCancelled
             : exception is HttpRequestException || exception is WebException ? ApiActionResult.NetworkRequestFailed
                 : exception is JsonSerializationException ? ApiActionResult.UnknownFailure
                     : ApiActionResult.UnknownFailure;

@@ -112,6 +112,7 @@ namespace Garsaza.Droid.Views.Main
 
             var pushData = JsonConvert.DeserializeObject<PushData>(json);
             _secureStorage.Value.Remove(PushData.Key);
+            Intent?.RemoveExtra(PushData.Key);
 
             if (_webConfig?.Url == null)
                 return;
@@ -176,11 +177,11 @@ namespace Garsaza.Droid.Views.Main
                 contentDisposition
                     ?.Replace("inline; filename=", "")
                     .Replace("attachment; filename=", "")
-                    .Replace(".+UTF-8''", "")
                     .Replace("\"", "")
                 ?? "<Garsaza.Unknown>";
 
-            fileName = Java.Net.URLDecoder.Decode(fileName, "UTF-8");
+            fileName = Regex.Replace(fileName, ".+UTF-8''", "");
+            fileName = System.IO.Path.GetFileName(Java.Net.URLDecoder.Decode(fileName, "UTF-8"));
 
             var cookies = CookieManager.Instance?.GetCookie(uri?.ToString());
 

@@ -17,16 +17,17 @@ public partial class LoggingProcessor
         {
             try
             {
+                using var request = new HttpRequestMessage(HttpMethod.Post, url);
                 if (headers != null) 
                 {
                     foreach (var header in headers) 
                     {
-                        _httpClient.DefaultRequestHeaders.Add(header.Key, header.Value);
+                        request.Headers.Add(header.Key, header.Value);
                     }
                 }
 
-                var httpContent = new StringContent(json, Encoding.UTF8, "application/json");
-                return await _httpClient.PostAsync(url, httpContent).ConfigureAwait(false);
+                request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+                return await _httpClient.SendAsync(request).ConfigureAwait(false);
             }
             catch (Exception exception)
             {
