@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Net;
 
-namespace Garsaza.net.JsonRPC
+namespace Garsaza.Net.JsonRPC
 {
     public class JRPCError
     {

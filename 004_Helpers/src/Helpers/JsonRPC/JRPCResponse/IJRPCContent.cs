@@ -1,4 +1,3 @@
-using Garsaza.net.JsonRPC;
 using Newtonsoft.Json;
 using System;
 

@@ -1,5 +1,4 @@
 using Garsaza.Net.JsonRPC.Interfaces;
-using Garsaza.net.JsonRPC;
 using Newtonsoft.Json;
 using System;
 
