@@ -63,13 +63,13 @@ public class JavaScriptInterface : Java.Lang.Object
             System.IO.File.WriteAllBytes(storageFilepath, pdfAsBytes);
 
             var intent = new Intent(Intent.ActionSend);
-            var photoURI = FileProvider.GetUriForFile(
+            var fileUri = FileProvider.GetUriForFile(
                 _context,
                 _context.ApplicationContext!.PackageName! + ".provider",
                 new Java.IO.File(storageFilepath));
 
             intent.SetType("application/pdf");
-            intent.PutExtra(Intent.ExtraStream, photoURI);
+            intent.PutExtra(Intent.ExtraStream, fileUri);
             _context.StartActivity(Intent.CreateChooser(intent, "Сохранить файл"));
         }
         catch (global::System.Exception ex)

@@ -67,8 +67,8 @@ namespace Garsaza.Droid.Views
         {
             var content = (ViewGroup)Window.DecorView.FindViewById(Android.Resource.Id.Content);
             _loadingOverlay = LayoutInflater.Inflate(Resource.Layout.LoadingOverlayView, null);
-            var view = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-            content.AddView(_loadingOverlay, view);
+            var layoutParams = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+            content.AddView(_loadingOverlay, layoutParams);
             _loadingOverlay.Visibility = ViewStates.Gone;
         }
 

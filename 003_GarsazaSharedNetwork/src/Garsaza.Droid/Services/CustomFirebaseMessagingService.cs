@@ -57,7 +57,7 @@ public class CustomFirebaseMessagingService : FirebaseMessagingService
             PendingIntentFlags.OneShot | PendingIntentFlags.Immutable
         );
 
-        var notificationBuilder = NotificationManagerCompat.From(context);
+        var notificationManager = NotificationManagerCompat.From(context);
         Notification notification = new NotificationCompat.Builder(context, "main_notification_channel")
             .SetSmallIcon(Resource.Drawable.login_logo)
             .SetContentTitle(title)
@@ -67,6 +67,6 @@ public class CustomFirebaseMessagingService : FirebaseMessagingService
             .SetContentIntent(pendingIntent)
             .Build();
 
-        notificationBuilder.Notify(notificationId, notification);
+        notificationManager.Notify(notificationId, notification);
     }
 }
