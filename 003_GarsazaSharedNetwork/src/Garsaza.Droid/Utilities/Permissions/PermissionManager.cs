@@ -21,7 +21,7 @@ public static class PermissionsManager
         if (permissionTypes.HasFlag(PermissionType.Microphone))
             requestTypes.Add(Manifest.Permission.RecordAudio);
 
-        var isPostNotifyType = (int)Build.VERSION.SdkInt >= 33;
+        var isPostNotifyType = Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu;
         if (permissionTypes.HasFlag(PermissionType.Notifications) && isPostNotifyType)
             requestTypes.Add(Manifest.Permission.PostNotifications);
 
