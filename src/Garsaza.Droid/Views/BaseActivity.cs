@@ -80,7 +80,7 @@ namespace Garsaza.Droid.Views
                 return;
 
             var inputMethodManager = (InputMethodManager)GetSystemService(InputMethodService);
-            inputMethodManager.HideSoftInputFromWindow(focus.WindowToken, 0);
+            inputMethodManager.HideSoftInputFromWindow(focus.WindowToken, HideSoftInputFlags.None);
         }
 
         private class BackPressedCallback : OnBackPressedCallback
